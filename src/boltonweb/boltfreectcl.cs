@@ -1,0 +1,15 @@
+using TechCA8;
+using initconnect;
+
+namespace boltonweb
+{
+	/// <summary>
+	/// boltfreect_ctl
+	/// </summary>
+	public partial class boltfreectcl: BLL.BllDisposable
+	{
+		public boltfreectcl()
+		{}
+	}
+	
+}

@@ -1,5 +1,3 @@
-using TechCA8;
-using initconnect;
 
 namespace boltonweb
 {

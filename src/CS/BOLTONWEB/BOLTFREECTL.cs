@@ -1,14 +1,13 @@
 using System;
 using Oracle.ManagedDataAccess.Client;
 using System.Data;
-using INIT;
 using System.IO;
 using System.Text.RegularExpressions;
 using System.Data.Common;
 
 namespace boltonweb
 {
-    public class boltfreectcl : BLL.BllDisposable
+    public partial class boltfreectcl : BLL.BllDisposable
     {
         public void Boltonweb_Stockfile(string tcFirmfilter, DateTime tdPoadate, string tcFilepath, int tnVarmargin, string tcVersioncontrol, 
         out DataTable tblFilename, out DataTable tblErrorlog, int tnDeducttodayqty, int tnIpaddress, 
@@ -164,11 +163,11 @@ namespace boltonweb
                 lcquery = string.Empty;
                 lcquery += "SELECT H.ISIN, H.CLIENT1, H.CLIENT2, COALESCE(V.EXPRICE,0) AS EXPRICE, COALESCE(V.CASHEXPRICE,0) AS CASHEXPRICE,";
                 lcquery = lcquery + " H.TOTALHOLDQTY, H.ELIGIBLEQTY, H.NONECLGQTY FROM " + lcMargintable;
-                lcquery += "VARMARGIN V RIGHT OUTER JOIN (SELECT SDLMOVEMENT.ISIN, SDLMASTER.CLIENT1, SDLMASTER.CLIENT2, SDLMOVEMENT.BALQTY AS BALQTY FROM SDLMOVEMENT INNER JOIN SDLMASTER ON SDLMOVEMENT.ACTID = SDLMASTER.ACTID";
+                lcquery += "VARMARGIN V RIGHT OUTER JOIN (SELECT SDLMOVEMENT.ISIN, SDLMASTER.CLIENT1, SDLMASTER.CLIENT2, SDLMOVEMENT.BALQTY AS BALQTY, SDLMOVEMENT.BALQTY AS TOTALHOLDQTY, SDLMOVEMENT.ELIGIBLEQTY, SDLMOVEMENT.NONECLGQTY, SDLMOVEMENT.BANKCD, SDLMASTER.PROVIDER, SDLMOVEMENT.DELETED FROM SDLMOVEMENT INNER JOIN SDLMASTER ON SDLMOVEMENT.ACTID = SDLMASTER.ACTID";
                 lcquery = lcquery + " WHERE SDLMOVEMENT.DELETED <> 'Y' " + lcSdlfilter;
-                lcquery += " UNION ALL SELECT NSDLMOVEMENT.ISIN, NSDLMASTER.CLIENT1, NSDLMASTER.CLIENT2, NSDLMOVEMENT.BALQTY1 AS BALQTY FROM NSDLMOVEMENT INNER JOIN NSDLMASTER ON NSDLMOVEMENT.ACTID = NSDLMASTER.ACTID";
+                lcquery += " UNION ALL SELECT NSDLMOVEMENT.ISIN, NSDLMASTER.CLIENT1, NSDLMASTER.CLIENT2, NSDLMOVEMENT.BALQTY1 AS BALQTY, NSDLMOVEMENT.BALQTY1 AS TOTALHOLDQTY, NSDLMOVEMENT.ELIGIBLEQTY, NSDLMOVEMENT.NONECLGQTY, NSDLMASTER.BANKCD, NSDLMASTER.PROVIDER, NSDLMOVEMENT.DELETED FROM NSDLMOVEMENT INNER JOIN NSDLMASTER ON NSDLMOVEMENT.ACTID = NSDLMASTER.ACTID";
                 lcquery = lcquery + " WHERE NSDLMOVEMENT.DELETED <> 'Y' " + lcSQLFilter1 + " ";
-                lcquery += " UNION ALL SELECT NSDLMOVEMENT.ISIN, NSDLMASTER.CLIENT1, NSDLMASTER.CLIENT2, NSDLMOVEMENT.BALQTY1 AS BALQTY FROM NSDLMOVEMENT INNER JOIN NSDLMASTER ON NSDLMOVEMENT.ACTID = NSDLMASTER.ACTID";
+                lcquery += " UNION ALL SELECT NSDLMOVEMENT.ISIN, NSDLMASTER.CLIENT1, NSDLMASTER.CLIENT2, NSDLMOVEMENT.BALQTY1 AS BALQTY, NSDLMOVEMENT.BALQTY1 AS TOTALHOLDQTY, NSDLMOVEMENT.ELIGIBLEQTY, NSDLMOVEMENT.NONECLGQTY, NSDLMOVEMENT.BANKCD, NSDLMASTER.PROVIDER, NSDLMOVEMENT.DELETED FROM NSDLMOVEMENT INNER JOIN NSDLMASTER ON NSDLMOVEMENT.ACTID = NSDLMASTER.ACTID";
                 lcquery = lcquery + " WHERE NSDLMOVEMENT.TRXCODE IN (3005,3009,3010) " + lcMovementfilter + " ";
                 lcquery += " ) H ON V.ISIN = H.ISIN ";
                 if (tnUsecommonscripmaster == 0)
@@ -303,8 +302,8 @@ namespace boltonweb
                 }
 
                 string lcisin = Convert.ToString(tblStockdetails.Rows[0]["ISIN"]);
-                string lcfilename = lcPath + "\\" + (Convert.ToString(tblStockdetails.Rows[0]["ISIN"])).Trim() + "_" + tcIsinHoldfile;
-                string lcfilename2 = lcPath + "\\" + (Convert.ToString(tblStockdetails.Rows[0]["ISIN"])).Trim() + "_" + tcIsincollfile;
+                string lcfilename = lcPath + System.IO.Path.DirectorySeparatorChar + (Convert.ToString(tblStockdetails.Rows[0]["ISIN"])).Trim() + "_" + tcIsinHoldfile;
+                string lcfilename2 = lcPath + System.IO.Path.DirectorySeparatorChar + (Convert.ToString(tblStockdetails.Rows[0]["ISIN"])).Trim() + "_" + tcIsincollfile;
                 DataRow filenamecom = null;
                 filenamecom = tblFilename.NewRow();
                 filenamecom["Filename"] = lcfilename;
@@ -332,8 +331,8 @@ namespace boltonweb
                             lostreamneg.Close();
                         }
                         lcisin = Convert.ToString(tblStockdetails.Rows[lnCount]["ISIN"]);
-                        lcfilename = lcPath + "\\" + (Convert.ToString(tblStockdetails.Rows[lnCount]["ISIN"])).Trim() + "_" + tcIsinHoldfile;
-                        lcfilename2 = lcPath + "\\" + (Convert.ToString(tblStockdetails.Rows[lnCount]["ISIN"])).Trim() + "_" + tcIsincollfile;
+                        lcfilename = lcPath + System.IO.Path.DirectorySeparatorChar + (Convert.ToString(tblStockdetails.Rows[lnCount]["ISIN"])).Trim() + "_" + tcIsinHoldfile;
+                        lcfilename2 = lcPath + System.IO.Path.DirectorySeparatorChar + (Convert.ToString(tblStockdetails.Rows[lnCount]["ISIN"])).Trim() + "_" + tcIsincollfile;
                         lostreaminfo = new System.IO.StreamWriter(lcfilename);
                         lostreamneg = new System.IO.StreamWriter(lcfilename2);
                         lostreamneg.WriteLine("Client1Client2SHORTNAMEClosingQtyBalanceQtyExpriceCollectedqtyPledgeableQtyexpricecashexpriceNonCash");
@@ -418,7 +417,7 @@ namespace boltonweb
             }
             finally
             {
-                loLdcommon.moDataadapter.Dispose();
+                loLdcommon.moDataadapter?.Dispose();
                 loLdcommon.moDataadapter = null;
                 loLdcommon.gcConn.Dispose();
                 loLdcommon.gcConn = null;

@@ -14,7 +14,7 @@ using System.Text.RegularExpressions;
 
 namespace boltonweb
 {
-	public class boltfreectcl : BLL.BllDisposable
+	public partial class boltfreectcl : BLL.BllDisposable
 	{
         public DataTable dealermapping(int tnOptionselected, int tnEntireclients, string tcClientcode, int tnIgnoreInternetclients, int tnTimeselection, DateTime tdStartdate, DateTime tdEnddate, string tcFilepath, string tcFilename, ldclasslibrary loLdcommon, out DataTable tblFilename, DateTime tdTodaydate, int tnExportactiveclients, int tnMapclientacrossdealers, string tcExportdatafor, string tcFirmfilter, int tnCntDealermapping, int tnIgnoreprovider)
         {
@@ -85,9 +85,9 @@ namespace boltonweb
                         return null;
                     }
                 }
-                lcSpname = @"SELECT  distinct  user_id|| '.csv' as DEALER_FILENAME ,0 as RECORD_COUNT ";
+                lcSpname = @"SELECT  distinct  user_id|| '.csv' as Filename ,0 as RecordCount ";
                 lcSpname = lcSpname + " from  utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid  ";
-                lcSpname = lcSpname + "  join webusers U on Ven.firmname=U.firm and  Ven.user_id=U.UserId  ORder by RECORD_COUNT desc";
+                lcSpname = lcSpname + "  join webusers U on Ven.firmname=U.firm and  Ven.user_id=U.UserId  ORder by RecordCount desc";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSpname, loLdcommon.gcConn);
                 int lnDealerCount =  loLdcommon.moDataadapter.Fill(tblFilename);
 
@@ -95,35 +95,35 @@ namespace boltonweb
                 if (tnCntDealermapping == 0)
                 {
                     lcFirmcondition = string.IsNullOrEmpty(tcFirmfilter) ? "" + loLdcommon.gcFirmnumber + "" : "" + tcFirmfilter.Replace("'", "''").Replace("|", "") + "";
-                    lcSpname = "";
+                    lcSpname = "select Ven.user_id \"1\", Uv.datafileds, Ven.clientcode data, NVL(Ven.mappedcode, Ven.clientcode) data1 from utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid join webusers U on Ven.firmname=U.firm and Ven.user_id=U.UserId where 1=1";
                     if (tnTimeselection == 1)
                     {
                         if (tcExportdatafor == "")
                         {
-                            lcSpname = lcSpname + "" + tdStartdate.ToString("") + "";
-                            lcSpname = lcSpname + "" + tdEnddate.ToString("") + "";
+                            lcSpname = lcSpname + " and Ven.orderdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
+                            lcSpname = lcSpname + " and Ven.orderdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
                         }
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreprovider == 0)
                     {
-                        lcSpname = lcSpname + "";
+                        lcSpname = lcSpname + " and COALESCE(Ven.provider,'') = '' ";
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreInternetclients == 1)
                     {
-                        lcSpname = lcSpname + "";
+                        lcSpname = lcSpname + " and COALESCE(Ven.internetclient,'N') <> 'Y' ";
                     }
                     lcSpname = lcSpname + "";
                     if (string.IsNullOrEmpty(tcFirmfilter))
                     {
-                        lcSpname = lcSpname + "";
-                        lcSpname = lcSpname + "" + tdTodaydate.ToString("") + "";
+                        lcSpname = lcSpname + " and U.validupto >= TO_DATE('";
+                        lcSpname = lcSpname + "" + tdTodaydate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
                     }
                     else
                     {
-                        lcSpname = lcSpname + "";
-                        lcSpname = lcSpname + "" + tdTodaydate.ToString("") + "";
+                        lcSpname = lcSpname + " and U.validupto >= TO_DATE('";
+                        lcSpname = lcSpname + "" + tdTodaydate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
                     }
                     lcSpname = lcSpname + "";
                     if (string.IsNullOrEmpty(tcFirmfilter))
@@ -136,9 +136,9 @@ namespace boltonweb
                     }
                     if (tnMapclientacrossdealers == 0)
                     {
-                        lcSpname = lcSpname + "";
+                        lcSpname = lcSpname + " and (select count(distinct O.user_id) from utverify_orders O where O.clientcode = Ven.clientcode and O.firmname = Ven.firmname) = 1";
                     }
-                    lcSpname = lcSpname + "" + lcFirmcondition + "";
+                    lcSpname = lcSpname + " and Ven.firmname in (" + lcFirmcondition + ")";
                     lcSpname = lcSpname + "";
                     if (tnMapclientacrossdealers == 0)
                     {
@@ -149,94 +149,94 @@ namespace boltonweb
                         lcSpname = lcSpname + " and (Ven.user_id='" + tcClientcode.Trim().Replace("'", "''") + "') ";
                     }
                     lcSpname = lcSpname + " group by Ven.user_id ";
-                    lcSpname = lcSpname + "";
+                    lcSpname = lcSpname + ", Uv.datafileds, Ven.clientcode, Ven.mappedcode order by Ven.user_id, Ven.clientcode";
                 }
                 else
                 {
                     lcFirmlist = string.IsNullOrEmpty(tcFirmfilter) ? "" + loLdcommon.gcFirmnumber + "" : "" + tcFirmfilter.Replace("'", "''").Replace("|", "") + "";
 
-                    lcSpname = "";
+                    lcSpname = "select Ven.user_id \"1\", Ven.datafileds, COUNT(DISTINCT Ven.data) data, COUNT(Ven.data) data1 from (select Ven.user_id, Ven.firmname, Ven.clientcode, Uv.datafileds datafileds, Ven.clientcode data from utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid where 1=1";
                     if (tnTimeselection == 1)
                     {
                         if (tcExportdatafor == "")
                         {
-                            lcSpname = lcSpname + "" + tdStartdate.ToString("") + "";
-                            lcSpname = lcSpname + "" + tdEnddate.ToString("") + "";
+                            lcSpname = lcSpname + " and Ven.orderdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
+                            lcSpname = lcSpname + " and Ven.orderdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
                         }
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreprovider == 0)
                     {
-                        lcSpname = lcSpname + "";
+                        lcSpname = lcSpname + " and COALESCE(Ven.provider,'') = '' ";
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreInternetclients == 1)
                     {
-                        lcSpname = lcSpname + "";
+                        lcSpname = lcSpname + " and COALESCE(Ven.internetclient,'N') <> 'Y' ";
                     }
-                    lcSpname = lcSpname + "" + lcFirmlist;
+                    lcSpname = lcSpname + " and Ven.firmname in (" + lcFirmlist;
 
-                    lcSpname = lcSpname + "";
+                    lcSpname = lcSpname + ") union all select Ven.user_id, Ven.firmname, Ven.clientcode, 'MAPPEDCODE' datafileds, NVL(Ven.mappedcode, Ven.clientcode) data from utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid where 1=1";
                     if (tnTimeselection == 1 && tcExportdatafor == "")
                     {
-                        lcSpname = lcSpname + "" + tdStartdate.ToString("") + "";
-                        lcSpname = lcSpname + "" + tdEnddate.ToString("") + "";
+                        lcSpname = lcSpname + " and Ven.orderdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
+                        lcSpname = lcSpname + " and Ven.orderdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreprovider == 0)
                     {
-                        lcSpname = lcSpname + "";
+                        lcSpname = lcSpname + " and COALESCE(Ven.provider,'') = '' ";
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreInternetclients == 1)
                     {
-                        lcSpname = lcSpname + "";
+                        lcSpname = lcSpname + " and COALESCE(Ven.internetclient,'N') <> 'Y' ";
                     }
-                    lcSpname = lcSpname + "" + lcFirmlist;
+                    lcSpname = lcSpname + " and Ven.firmname in (" + lcFirmlist;
 
-                    lcSpname = lcSpname + "";
+                    lcSpname = lcSpname + ") union all select Ven.user_id, Ven.firmname, Ven.clientcode, 'PROVIDER' datafileds, Ven.provider data from utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid where 1=1";
                     if (tnTimeselection == 1)
                     {
                         if (tcExportdatafor == "")
                         {
-                            lcSpname = lcSpname + "" + tdStartdate.ToString("") + "";
-                            lcSpname = lcSpname + "" + tdEnddate.ToString("") + "";
+                            lcSpname = lcSpname + " and Ven.orderdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
+                            lcSpname = lcSpname + " and Ven.orderdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
                         }
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreprovider == 0)
                     {
-                        lcSpname = lcSpname + "";
+                        lcSpname = lcSpname + " and COALESCE(Ven.provider,'') = '' ";
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreInternetclients == 1)
                     {
-                        lcSpname = lcSpname + "";
+                        lcSpname = lcSpname + " and COALESCE(Ven.internetclient,'N') <> 'Y' ";
                     }
-                    lcSpname = lcSpname + "" + lcFirmlist;
+                    lcSpname = lcSpname + " and Ven.firmname in (" + lcFirmlist;
 
-                    lcSpname = lcSpname + "";
+                    lcSpname = lcSpname + ") union all select Ven.user_id, Ven.firmname, Ven.clientcode, 'INTERNETCLIENT' datafileds, Ven.internetclient data from utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid where 1=1";
                     if (tnTimeselection == 1)
                     {
                         if (tcExportdatafor == "")
                         {
-                            lcSpname = lcSpname + "" + tdStartdate.ToString("") + "";
-                            lcSpname = lcSpname + "" + tdEnddate.ToString("") + "";
+                            lcSpname = lcSpname + " and Ven.orderdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
+                            lcSpname = lcSpname + " and Ven.orderdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
                         }
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreprovider == 0)
                     {
-                        lcSpname = lcSpname + "";
+                        lcSpname = lcSpname + " and COALESCE(Ven.provider,'') = '' ";
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreInternetclients == 1)
                     {
-                        lcSpname = lcSpname + "";
+                        lcSpname = lcSpname + " and COALESCE(Ven.internetclient,'N') <> 'Y' ";
                     }
-                    lcSpname = lcSpname + "" + lcFirmlist;
+                    lcSpname = lcSpname + " and Ven.firmname in (" + lcFirmlist;
 
-                    lcSpname = lcSpname + "";
+                    lcSpname = lcSpname + ")) Ven join webusers U on Ven.firmname=U.firm and Ven.user_id=U.UserId where 1=1";
                     if (string.IsNullOrEmpty(tcFirmfilter))
                     {
                         lcSpname = lcSpname + "";
@@ -267,13 +267,13 @@ namespace boltonweb
                     lcSpname = lcSpname + "";
                     if (string.IsNullOrEmpty(tcFirmfilter))
                     {
-                        lcSpname = lcSpname + "";
-                        lcSpname = lcSpname + "" + tdTodaydate.ToString("") + "";
+                        lcSpname = lcSpname + " and U.validupto >= TO_DATE('";
+                        lcSpname = lcSpname + "" + tdTodaydate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
                     }
                     else
                     {
-                        lcSpname = lcSpname + "";
-                        lcSpname = lcSpname + "" + tdTodaydate.ToString("") + "";
+                        lcSpname = lcSpname + " and U.validupto >= TO_DATE('";
+                        lcSpname = lcSpname + "" + tdTodaydate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
                     }
                     if (string.IsNullOrEmpty(tcFirmfilter))
                     {
@@ -285,9 +285,9 @@ namespace boltonweb
                     }
                     if (tnMapclientacrossdealers == 0)
                     {
-                        lcSpname = lcSpname + "";
+                        lcSpname = lcSpname + " and (select count(distinct O.user_id) from utverify_orders O where O.clientcode = Ven.clientcode and O.firmname = Ven.firmname) = 1";
                     }
-                    lcSpname = lcSpname + "" + lcFirmlist + "";
+                    lcSpname = lcSpname + " and Ven.firmname in (" + lcFirmlist + ")";
                     lcSpname = lcSpname + "";
                     if (tnMapclientacrossdealers == 0)
                     {
@@ -298,7 +298,7 @@ namespace boltonweb
                         lcSpname = lcSpname + " and (Ven.user_id='" + tcClientcode.Trim().Replace("'", "''") + "') ";
                     }
                     lcSpname = lcSpname + " group by Ven.user_id ";
-                    lcSpname = lcSpname + "";
+                    lcSpname = lcSpname + ", Ven.datafileds order by Ven.user_id, Ven.datafileds";
                     if (string.IsNullOrEmpty(tcFirmfilter))
                     {
                         lcSpname = lcSpname + "";
@@ -327,7 +327,7 @@ namespace boltonweb
                 }
 
                 lcUserid = Convert.ToString(loDt.Rows[0]["1"]);
-                lcFileName = lcFilePath + "\\" + Convert.ToString(loDt.Rows[0]["1"]) + "." + tcFilename;
+                lcFileName = lcFilePath + Path.DirectorySeparatorChar + Convert.ToString(loDt.Rows[0]["1"]) + "." + tcFilename;
 
                 loSw = new StreamWriter(lcFileName);
                                 
@@ -347,7 +347,7 @@ namespace boltonweb
 
                         }
                         lcUserid = Convert.ToString(loDt.Rows[lnld]["1"]);
-                        lcFileName = lcFilePath + "\\" + Convert.ToString(loDt.Rows[lnld]["1"]) + "." + tcFilename;
+                        lcFileName = lcFilePath + Path.DirectorySeparatorChar + Convert.ToString(loDt.Rows[lnld]["1"]) + "." + tcFilename;
                         loSw = new StreamWriter(lcFileName);
 
                         ldrRow = tblFilename.NewRow();

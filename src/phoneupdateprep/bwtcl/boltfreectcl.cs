@@ -89,11 +89,11 @@ namespace boltonweb
                     lcDatefilter = lcDatefilter + tdEnddate.ToString("MM/dd/yyyy") + "','MM/DD/YYYY')";
                 }
                 string lcfilename = string.Empty;
-                lcfilename = loc1etxt + @"\" + "Dealer_" + loLdcommon.gcUserid.Trim() + "_" +
+                lcfilename = loc1etxt + Path.DirectorySeparatorChar + "Dealer_" + loLdcommon.gcUserid.Trim() + "_" +
                              DateTime.Now.ToString("MMddyyhhss") + "prd.txt";
 
                 string lcfilenamestat = string.Empty;
-                lcfilenamestat = loc1etxt + @"\" + "Dealer_" + loLdcommon.gcUserid.Trim() + "_" +
+                lcfilenamestat = loc1etxt + Path.DirectorySeparatorChar + "Dealer_" + loLdcommon.gcUserid.Trim() + "_" +
                                  DateTime.Now.ToString("MMddyyhhss") + "trdstats.txt";
 
                 lcSqlCmd = string.Empty;
@@ -103,7 +103,7 @@ namespace boltonweb
          NVL(cemanufacturer,'')    Manuf, 
          NVL(cemodel,'')           Model, 
          NVL(ceFirmware,'')        Firmware,
-         NVL(convert(TMJULIAN.TOTAL,'999999'),'')     ModelNumber,
+         NVL((SELECT TO_CHAR(TOTAL,'999999') FROM TMJULIAN),'')     ModelNumber,
          LASTCHANGEDBY lastupdate
                  From CLIENTACCESSOR 
 WHERE TABLETACTIVE=0 and PHONEACTIVE=0 AND substr(cactiveflag,2,1)=0 and DUE>current_date ";
@@ -132,7 +132,7 @@ union all Select distinct '1'               custtype,
          NVL(camanufacturer,'')    Manuf, 
          NVL(camodel,'')           Model, 
          NVL(caFirmware,'')        Firmware,
-          NVL(convert(TMJULIAN.TOTAL,'999999'),'')     ModelNumber,
+          NVL((SELECT TO_CHAR(TOTAL,'999999') FROM TMJULIAN),'')     ModelNumber,
          LASTCHANGEDBY lastupdate From CLIENTACCESSOR
          WHERE PHONEACTIVE=0 AND TABLETACTIVE=0 and substr(cactiveflag,2,1)=0 and DUE>current_date";
                 if (string.IsNullOrEmpty(tcFirmfilter))
@@ -160,7 +160,7 @@ union all Select distinct  '2'               custtype,
          NVL(cbmanufacturer,'')    Manuf, 
          NVL(cbmodel,'')           Model, 
          NVL(cbFirmware,'')        Firmware,
-          NVL(convert(TMJULIAN.TOTAL,'999999'),'')     ModelNumber,
+          NVL((SELECT TO_CHAR(TOTAL,'999999') FROM TMJULIAN),'')     ModelNumber,
          LASTCHANGEDBY lastupdate From CLIENTACCESSOR
          WHERE PHONEACTIVE=0 AND TABLETACTIVE=0  and substr(cactiveflag,2,1)=0 and DUE>current_date";
                 if (string.IsNullOrEmpty(tcFirmfilter))
@@ -188,7 +188,7 @@ union all Select distinct '3'               custtype,
          NVL(ddmanufacturer,'')    Manuf, 
          NVL(ddmodel,'')           Model, 
          NVL(ddFirmware,'')        Firmware,
-          NVL(convert(TMJULIAN.TOTAL,'999999'),'')     ModelNumber,
+          NVL((SELECT TO_CHAR(TOTAL,'999999') FROM TMJULIAN),'')     ModelNumber,
          LASTCHANGEDBY lastupdate From CLIENTACCESSOR
          WHERE PHONEACTIVE=0 AND TABLETACTIVE=0  and substr(cactiveflag,2,1)=0 and DUE>current_date";
                 if (string.IsNullOrEmpty(tcFirmfilter))
@@ -216,7 +216,7 @@ union all Select distinct '4'               custtype,
          NVL(demanufacturer,'')    Manuf, 
          NVL(demodel,'')           Model, 
          NVL(deFirmware,'')        Firmware,
-          NVL(convert(TMJULIAN.TOTAL,'999999'),'')     ModelNumber,
+          NVL((SELECT TO_CHAR(TOTAL,'999999') FROM TMJULIAN),'')     ModelNumber,
          LASTCHANGEDBY lastupdate From CLIENTACCESSOR
          WHERE PHONEACTIVE=0 AND TABLETACTIVE=0  and substr(cactiveflag,2,1)=0 and DUE>current_date";
                 if (string.IsNullOrEmpty(tcFirmfilter))
@@ -244,7 +244,7 @@ union all Select distinct '5'               custtype,
          NVL(e1manufacturer,'')    Manuf, 
          NVL(e1model,'')           Model, 
          NVL(e1Firmware,'')        Firmware,
-          NVL(convert(TMJULIAN.TOTAL,'999999'),'')     ModelNumber,
+          NVL((SELECT TO_CHAR(TOTAL,'999999') FROM TMJULIAN),'')     ModelNumber,
          LASTCHANGEDBY lastupdate From CLIENTACCESSOR
          WHERE PHONEACTIVE=0 AND TABLETACTIVE=0  and substr(cactiveflag,2,1)=0 and DUE>current_date";
                 if (string.IsNullOrEmpty(tcFirmfilter))
@@ -272,7 +272,7 @@ union all Select distinct '6'               custtype,
          NVL(e2manufacturer,'')    Manuf, 
          NVL(e2model,'')           Model, 
          NVL(e2Firmware,'')        Firmware,
-          NVL(convert(TMJULIAN.TOTAL,'999999'),'')     ModelNumber,
+          NVL((SELECT TO_CHAR(TOTAL,'999999') FROM TMJULIAN),'')     ModelNumber,
          LASTCHANGEDBY lastupdate From CLIENTACCESSOR
          WHERE PHONEACTIVE=0 AND TABLETACTIVE=0  and substr(cactiveflag,2,1)=0 and DUE>current_date";
                 if (string.IsNullOrEmpty(tcFirmfilter))
@@ -300,7 +300,7 @@ union all Select distinct '7'               custtype,
          NVL(e3manufacturer,'')    Manuf, 
          NVL(e3model,'')           Model, 
          NVL(e3Firmware,'')        Firmware,
-          NVL(convert(TMJULIAN.TOTAL,'999999'),'')     ModelNumber,
+          NVL((SELECT TO_CHAR(TOTAL,'999999') FROM TMJULIAN),'')     ModelNumber,
          LASTCHANGEDBY lastupdate From CLIENTACCESSOR
          WHERE PHONEACTIVE=0 AND TABLETACTIVE=0  and substr(cactiveflag,2,1)=0 and DUE>current_date";
                 if (string.IsNullOrEmpty(tcFirmfilter))
@@ -328,7 +328,7 @@ union all Select distinct '8'               custtype,
           NVL(e4manufacturer,'')    Manuf, 
          NVL(e4model,'')           Model, 
          NVL(e4Firmware,'')        Firmware,
-          NVL(convert(TMJULIAN.TOTAL,'999999'),'')     ModelNumber,
+          NVL((SELECT TO_CHAR(TOTAL,'999999') FROM TMJULIAN),'')     ModelNumber,
          LASTCHANGEDBY lastupdate From CLIENTACCESSOR
          WHERE PHONEACTIVE=0 AND TABLETACTIVE=0  and substr(cactiveflag,2,1)=0 and DUE>current_date";
                 if (string.IsNullOrEmpty(tcFirmfilter))
@@ -356,7 +356,7 @@ union all Select distinct '9'               custtype,
           NVL(e5manufacturer,'')    Manuf, 
          NVL(e5model,'')           Model, 
          NVL(e5Firmware,'')        Firmware,
-          NVL(convert(TMJULIAN.TOTAL,'999999'),'')     ModelNumber,
+          NVL((SELECT TO_CHAR(TOTAL,'999999') FROM TMJULIAN),'')     ModelNumber,
          LASTCHANGEDBY lastupdate From CLIENTACCESSOR
          WHERE PHONEACTIVE=0 AND TABLETACTIVE=0  and substr(cactiveflag,2,1)=0 and DUE>current_date";
 
@@ -385,7 +385,7 @@ union all Select distinct '10'               custtype,
           NVL(e6manufacturer,'')    Manuf, 
          NVL(e6model,'')           Model, 
          NVL(e6Firmware,'')        Firmware,
-          NVL(convert(TMJULIAN.TOTAL,'999999'),'')     ModelNumber,
+          NVL((SELECT TO_CHAR(TOTAL,'999999') FROM TMJULIAN),'')     ModelNumber,
          LASTCHANGEDBY lastupdate From CLIENTACCESSOR
          WHERE PHONEACTIVE=0 AND TABLETACTIVE=0  and substr(cactiveflag,2,1)=0 and DUE>current_date";
                 if (string.IsNullOrEmpty(tcFirmfilter))
@@ -413,7 +413,7 @@ union all Select distinct '11'               custtype,
           NVL(e7manufacturer,'')    Manuf, 
          NVL(e7model,'')           Model, 
          NVL(e7Firmware,'')        Firmware,
-          NVL(convert(TMJULIAN.TOTAL,'999999'),'')     ModelNumber,
+          NVL((SELECT TO_CHAR(TOTAL,'999999') FROM TMJULIAN),'')     ModelNumber,
          LASTCHANGEDBY lastupdate From CLIENTACCESSOR
          WHERE PHONEACTIVE=0 AND TABLETACTIVE=0  and substr(cactiveflag,2,1)=0 and DUE>current_date";
                 if (string.IsNullOrEmpty(tcFirmfilter))
@@ -441,7 +441,7 @@ union all Select distinct '12'               custtype,
           NVL(e8manufacturer,'')    Manuf, 
          NVL(e8model,'')           Model, 
          NVL(e8Firmware,'')        Firmware,
-          NVL(convert(TMJULIAN.TOTAL,'999999'),'')     ModelNumber,
+          NVL((SELECT TO_CHAR(TOTAL,'999999') FROM TMJULIAN),'')     ModelNumber,
          LASTCHANGEDBY lastupdate From CLIENTACCESSOR
          WHERE PHONEACTIVE=0 AND TABLETACTIVE=0  and substr(cactiveflag,2,1)=0 and DUE>current_date";
                 if (string.IsNullOrEmpty(tcFirmfilter))
@@ -469,7 +469,7 @@ union all Select distinct '13'               custtype,
         NVL(e9manufacturer,'')    Manuf, 
          NVL(e9model,'')           Model, 
          NVL(e9Firmware,'')        Firmware,
-          NVL(convert(TMJULIAN.TOTAL,'999999'),'')     ModelNumber,
+          NVL((SELECT TO_CHAR(TOTAL,'999999') FROM TMJULIAN),'')     ModelNumber,
          LASTCHANGEDBY lastupdate From CLIENTACCESSOR
          WHERE PHONEACTIVE=0 AND TABLETACTIVE=0  and substr(cactiveflag,2,1)=0 and DUE>current_date";
                 if (string.IsNullOrEmpty(tcFirmfilter))
@@ -490,11 +490,11 @@ union all Select distinct '13'               custtype,
                 }
                 lcSqlCmd = lcSqlCmd + @" AND " + tnOnlymodified.ToString() + "=0";
 
-            lcSqlCmd = lcSqlCmd + @"select distinct '-' custtype,'-' phoneno,'-' tabletno,'-' Manuf,'-' Model,
+            lcSqlCmd = lcSqlCmd + @" union all select distinct '-' custtype,'-' phoneno,'-' tabletno,'-' Manuf,'-' Model,
 '-' Firmware,'0' ModelNumber,to_Date('1/1/2000','mm/dd/yyyy') lastupdate from clientaccessor where rownum=1 ";
             if (tnOnlymodified == 1)
             {
-                lcSqlCmd = lcSqlCmd + " and date like '%a%'";
+                lcSqlCmd = lcSqlCmd + " and current_date like '%a%'";
             }
             lcSqlCmd = lcSqlCmd + @" order by lastupdate";
             Oracle.ManagedDataAccess.Client.OracleCommand loCommand =
@@ -598,7 +598,7 @@ union all Select distinct '13'               custtype,
         }
         finally
         {
-            loLdcommon.moDataadapter.Dispose();
+            loLdcommon.moDataadapter?.Dispose();
             loLdcommon.moDataadapter = null;
             loLdcommon.gcConn.Dispose();
             loLdcommon.gcConn = null;

@@ -56,11 +56,11 @@ namespace boltonweb.tests
         public void Firm_filter_text_replaces_the_login_firm()
         {
             Database loDb = new Database(Clients + Columns + "CEPHONE) VALUES (2, 0, 0, 'A0', '2099-12-31', '2026-12-01', '2026-12-01', '9850000001');");
-            Run(loDb, out DataTable tblRows, out string lcProductfile, out _);
+            Run(loDb, out DataTable tblRows, out _, out string lcTrdstatfile);
             Assert.Equal(29, tblRows.Rows.Count);
-            Assert.DoesNotContain("9850000001*IgpNBONNNNNN*", File.ReadAllLines(lcProductfile.Replace("prd.txt", "trdstats.txt")));
+            Assert.DoesNotContain("9850000001*IgpNBONNNNNN*", File.ReadAllLines(lcTrdstatfile));
 
-            Run(loDb, out tblRows, out _, out string lcTrdstatfile, tcFirmfilter: "FIRM = \"2\"");
+            Run(loDb, out tblRows, out _, out lcTrdstatfile, tcFirmfilter: "FIRM = \"2\"");
             Assert.Equal(15, tblRows.Rows.Count);
             Assert.Contains("9850000001*IgpNBONNNNNN*", File.ReadAllLines(lcTrdstatfile));
         }
@@ -122,6 +122,19 @@ namespace boltonweb.tests
             Assert.Null(tblRows);
             Assert.Null(lcProductfile);
             Assert.Null(lcTrdstatfile);
+        }
+
+        [Fact]
+        public void A_database_error_is_reported_and_logged_not_thrown()
+        {
+            Database loDb = new Database("DROP TABLE TMJULIAN;");
+            ldclasslibrary loLogin = Run(loDb, out DataTable tblRows, out string lcProductfile, out _);
+            Assert.Equal("Message: SQLite Error 1: 'no such table: TMJULIAN'." + Environment.NewLine + "Method: Clientexportenabled;Line Number: "
+                + Database.Line("phoneupdateprep/bwtcl/boltfreectcl.cs", "moDataadapter.Fill(lodataTable)"), loLogin.gcErrormessage);
+            Assert.Contains(loLogin.gcErrormessage, File.ReadAllText(Path.Combine(Path.GetTempPath(), "boltonweb_error.log")));
+            Assert.Null(tblRows);
+            Assert.Null(lcProductfile);
+            Assert.Null(loLogin.gcConn);
         }
     }
 }

@@ -19,6 +19,11 @@ namespace boltonweb.tests
 
         public string Output => Path.Combine(gcFolder, "out");
 
+        public string[] Lines(string tcName)
+        {
+            return File.ReadAllLines(Path.Combine(Output, tcName));
+        }
+
         // another schema beside the main one, such as SETT1
         public void Schema(string tcName, string tcSql)
         {
@@ -29,6 +34,13 @@ namespace boltonweb.tests
                 loCommand.CommandText = File.ReadAllText(Path.Combine(AppContext.BaseDirectory, "schema.sql")) + tcSql;
                 loCommand.ExecuteNonQuery();
             }
+        }
+
+        // the number of the line of a file under src/ that holds the text
+        public static int Line(string tcFile, string tcText)
+        {
+            string[] laLines = File.ReadAllLines(Path.Combine(AppContext.BaseDirectory, "..", "..", "..", "..", "src", tcFile));
+            return Array.FindIndex(laLines, lcLine => lcLine.Contains(tcText)) + 1;
         }
 
         public ldclasslibrary Login()

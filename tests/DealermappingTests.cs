@@ -32,11 +32,6 @@ INSERT INTO utverify_orders VALUES ('DLR09', 2, 1, 'C2001', 'C2001', '2026-12-03
             return loLogin;
         }
 
-        private static string[] Lines(Database loDb, string tcDealer)
-        {
-            return File.ReadAllLines(Path.Combine(loDb.Output, tcDealer + ".map.txt"));
-        }
-
         [Fact]
         public void Writes_one_mapping_file_per_dealer_of_the_firm()
         {
@@ -45,8 +40,8 @@ INSERT INTO utverify_orders VALUES ('DLR09', 2, 1, 'C2001', 'C2001', '2026-12-03
 
             Assert.Equal("Export successfull 3", loLogin.gcErrormessage);
             Assert.Equal(3, tblRows.Rows.Count);
-            Assert.Equal(new[] { "CLIENTCODE|C1001", "CLIENTCODE|C1002", "CLIENTCODE|BO1002" }, Lines(loDb, "DLR01"));
-            Assert.Equal(new[] { "CLIENTCODE|C1003" }, Lines(loDb, "DLR02"));
+            Assert.Equal(new[] { "CLIENTCODE|C1001", "CLIENTCODE|C1002", "CLIENTCODE|BO1002" }, loDb.Lines("DLR01.map.txt"));
+            Assert.Equal(new[] { "CLIENTCODE|C1003" }, loDb.Lines("DLR02.map.txt"));
             Assert.False(File.Exists(Path.Combine(loDb.Output, "DLR09.map.txt")));
             int ln = tblFilename.Rows.Count;
             Assert.Equal(Path.Combine(loDb.Output, "DLR01.map.txt"), tblFilename.Rows[ln - 2]["Filename"]);
@@ -60,7 +55,7 @@ INSERT INTO utverify_orders VALUES ('DLR09', 2, 1, 'C2001', 'C2001', '2026-12-03
             Database loDb = new Database(Orders);
             ldclasslibrary loLogin = Run(loDb, out _, out _, tnEntireclients: 0, tcClientcode: "DLR02");
             Assert.Equal("Export successfull 1", loLogin.gcErrormessage);
-            Assert.Equal(new[] { "CLIENTCODE|C1003" }, Lines(loDb, "DLR02"));
+            Assert.Equal(new[] { "CLIENTCODE|C1003" }, loDb.Lines("DLR02.map.txt"));
             Assert.False(File.Exists(Path.Combine(loDb.Output, "DLR01.map.txt")));
         }
 
@@ -71,8 +66,8 @@ INSERT INTO utverify_orders VALUES ('DLR09', 2, 1, 'C2001', 'C2001', '2026-12-03
             ldclasslibrary loLogin = Run(loDb, out _, out _, tnCntDealermapping: 1);
             Assert.Equal("Export successfull 8", loLogin.gcErrormessage);
             Assert.Equal(new[] { "CLIENTCODE|2", "CLIENTCODE|3", "INTERNETCLIENT|1", "INTERNETCLIENT|3", "MAPPEDCODE|2", "MAPPEDCODE|3", "PROVIDER|0" },
-                Lines(loDb, "DLR01"));
-            Assert.Equal(new[] { "CLIENTCODE|1", "INTERNETCLIENT|1", "MAPPEDCODE|1", "PROVIDER|0" }, Lines(loDb, "DLR02"));
+                loDb.Lines("DLR01.map.txt"));
+            Assert.Equal(new[] { "CLIENTCODE|1", "INTERNETCLIENT|1", "MAPPEDCODE|1", "PROVIDER|0" }, loDb.Lines("DLR02.map.txt"));
         }
 
         [Fact]
@@ -85,12 +80,12 @@ INSERT INTO utverify_orders VALUES ('DLR09', 2, 1, 'C2001', 'C2001', '2026-12-03
 
             loDb = new Database(Orders);
             Run(loDb, out tblRows, out _, tnTimeselection: 1);
-            Assert.Equal(new[] { "CLIENTCODE|C1002", "CLIENTCODE|BO1002" }, Lines(loDb, "DLR01"));
+            Assert.Equal(new[] { "CLIENTCODE|C1002", "CLIENTCODE|BO1002" }, loDb.Lines("DLR01.map.txt"));
 
             loDb = new Database(Orders + "INSERT INTO utverify_orders VALUES ('DLR02', 1, 1, 'C1001', 'C1001', '2026-12-04', NULL, 'N');");
             Run(loDb, out tblRows, out _, tnMapclientacrossdealers: 0);
-            Assert.Equal(new[] { "CLIENTCODE|C1002", "CLIENTCODE|BO1002" }, Lines(loDb, "DLR01"));
-            Assert.Equal(new[] { "CLIENTCODE|C1003" }, Lines(loDb, "DLR02"));
+            Assert.Equal(new[] { "CLIENTCODE|C1002", "CLIENTCODE|BO1002" }, loDb.Lines("DLR01.map.txt"));
+            Assert.Equal(new[] { "CLIENTCODE|C1003" }, loDb.Lines("DLR02.map.txt"));
         }
 
         [Fact]

@@ -31,11 +31,6 @@ INSERT INTO NSDLMOVEMENT VALUES ('IN300001', 'INE009A01021', 200, 200, 180, 20, 
             return loLogin;
         }
 
-        private string[] Lines(Database loDb, string tcName)
-        {
-            return File.ReadAllLines(Path.Combine(loDb.Output, tcName));
-        }
-
         [Fact]
         public void Writes_each_isins_holding_and_collateral_file()
         {
@@ -44,10 +39,10 @@ INSERT INTO NSDLMOVEMENT VALUES ('IN300001', 'INE009A01021', 200, 200, 180, 20, 
 
             Assert.Equal("ok", loLogin.gcErrormessage);
             Assert.Equal(3, tblStockdetails.Rows.Count);
-            Assert.Equal(new[] { "INE002A01018,C1001,120001,150,1250.5", "INE002A01018,C1002,120002,40,1250.5" }, Lines(loDb, "INE002A01018_hold.txt"));
-            Assert.Equal(new[] { Header, "INE002A01018|C1001|100|50|1250.5|1100", "INE002A01018|C1002|0|40|1250.5|1100" }, Lines(loDb, "INE002A01018_coll.txt"));
-            Assert.Equal(new[] { "INE009A01021,C1003,120003,200,0" }, Lines(loDb, "INE009A01021_hold.txt"));
-            Assert.Equal(new[] { Header, "INE009A01021|C1003|180|20|0|0" }, Lines(loDb, "INE009A01021_coll.txt"));
+            Assert.Equal(new[] { "INE002A01018,C1001,120001,150,1250.5", "INE002A01018,C1002,120002,40,1250.5" }, loDb.Lines("INE002A01018_hold.txt"));
+            Assert.Equal(new[] { Header, "INE002A01018|C1001|100|50|1250.5|1100", "INE002A01018|C1002|0|40|1250.5|1100" }, loDb.Lines("INE002A01018_coll.txt"));
+            Assert.Equal(new[] { "INE009A01021,C1003,120003,200,0" }, loDb.Lines("INE009A01021_hold.txt"));
+            Assert.Equal(new[] { Header, "INE009A01021|C1003|180|20|0|0" }, loDb.Lines("INE009A01021_coll.txt"));
             string[] laFiles = { "INE002A01018_hold.txt", "INE002A01018_coll.txt", "INE009A01021_hold.txt", "INE009A01021_coll.txt" };
             int[] laMastercreation = { 1, 1, 0, 1 };
             Assert.Equal(4, tblFilename.Rows.Count);
@@ -68,7 +63,7 @@ INSERT INTO SDLMOVEMENT VALUES ('SDL009', 'INE002A01018', 500, 500, 0, 3000, '20
             ldclasslibrary loLogin = Run(loDb, out _, out _, tcFirmfilter: "1");
 
             Assert.Equal("ok", loLogin.gcErrormessage);
-            Assert.Equal(new[] { "INE002A01018,C1001,120001,150,990", "INE002A01018,C1002,120002,40,990" }, Lines(loDb, "INE002A01018_hold.txt"));
+            Assert.Equal(new[] { "INE002A01018,C1001,120001,150,990", "INE002A01018,C1002,120002,40,990" }, loDb.Lines("INE002A01018_hold.txt"));
         }
 
         [Fact]
@@ -77,8 +72,8 @@ INSERT INTO SDLMOVEMENT VALUES ('SDL009', 'INE002A01018', 500, 500, 0, 3000, '20
             Database loDb = new Database(Holdings);
             ldclasslibrary loLogin = Run(loDb, out DataTable tblFilename, out _, tnPledgeinvocation: 1);
             Assert.Equal("ok", loLogin.gcErrormessage);
-            Assert.Equal(new[] { "INE002A01018,C1001,120001,100,1250.5" }, Lines(loDb, "INE002A01018_hold.txt"));
-            Assert.Equal(new[] { "INE009A01021,C1003,120003,180,0" }, Lines(loDb, "INE009A01021_hold.txt"));
+            Assert.Equal(new[] { "INE002A01018,C1001,120001,100,1250.5" }, loDb.Lines("INE002A01018_hold.txt"));
+            Assert.Equal(new[] { "INE009A01021,C1003,120003,180,0" }, loDb.Lines("INE009A01021_hold.txt"));
 
             loDb = new Database(Holdings);
             loLogin = Run(loDb, out tblFilename, out DataTable tblStockdetails, tnVarmargin: 1);
@@ -101,6 +96,17 @@ INSERT INTO SDLMOVEMENT VALUES ('SDL009', 'INE002A01018', 500, 500, 0, 3000, '20
             Assert.Null(tblFilename);
             Assert.Null(tblStockdetails);
             Assert.False(Directory.Exists(loDb.Output));
+            Assert.Null(loLogin.gcConn);
+        }
+
+        [Fact]
+        public void A_database_error_is_reported_not_thrown()
+        {
+            Database loDb = new Database(Holdings + "DROP TABLE VARMARGIN;");
+            ldclasslibrary loLogin = Run(loDb, out _, out DataTable tblStockdetails);
+            Assert.Equal("Error : SQLite Error 1: 'no such table: VARMARGIN'." + Environment.NewLine + "Method : Boltonweb_Stockfile Line : "
+                + Database.Line("CS/BOLTONWEB/BOLTFREECTL.cs", "moDataadapter.Fill(tblStockdetails)"), loLogin.gcErrormessage);
+            Assert.Empty(tblStockdetails.Rows);
             Assert.Null(loLogin.gcConn);
         }
     }

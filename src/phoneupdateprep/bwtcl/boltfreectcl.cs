@@ -572,7 +572,7 @@ union all Select distinct '13'               custtype,
                 {
                     lcLinenumber =
                         Convert.ToInt32(
-                            loerr.StackTrace.Substring(loerr.StackTrace.IndexOf("line", 0) + 6));
+                            loerr.StackTrace.Substring(loerr.StackTrace.IndexOf(":line", 0) + 6));
                 }
             }
             loLdcommon.gcErrormessage = @"Message: " + loerr.Message + Environment.NewLine + @"Method: " +

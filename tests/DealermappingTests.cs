@@ -71,7 +71,7 @@ INSERT INTO utverify_orders VALUES ('DLR09', 2, 1, 'C2001', 'C2001', '2026-12-03
         }
 
         [Fact]
-        public void Filters_leave_out_internet_clients_orders_outside_the_dates_and_clients_of_two_dealers()
+        public void Filters_leave_out_internet_clients_orders_outside_the_dates_clients_of_two_dealers_and_expired_dealers()
         {
             Database loDb = new Database(Orders);
             Run(loDb, out DataTable tblRows, out _, tnIgnoreInternetclients: 1);
@@ -82,10 +82,14 @@ INSERT INTO utverify_orders VALUES ('DLR09', 2, 1, 'C2001', 'C2001', '2026-12-03
             Run(loDb, out tblRows, out _, tnTimeselection: 1);
             Assert.Equal(new[] { "CLIENTCODE|C1002", "CLIENTCODE|BO1002" }, loDb.Lines("DLR01.map.txt"));
 
-            loDb = new Database(Orders + "INSERT INTO utverify_orders VALUES ('DLR02', 1, 1, 'C1001', 'C1001', '2026-12-04', NULL, 'N');");
+            loDb = new Database(Orders + @"
+INSERT INTO utverify_orders VALUES ('DLR02', 1, 1, 'C1001', 'C1001', '2026-12-04', NULL, 'N');
+INSERT INTO webusers VALUES (1, 'DLR03', '2026-12-10');
+INSERT INTO utverify_orders VALUES ('DLR03', 1, 1, 'C1004', 'C1004', '2026-12-04', NULL, 'N');");
             Run(loDb, out tblRows, out _, tnMapclientacrossdealers: 0);
             Assert.Equal(new[] { "CLIENTCODE|C1002", "CLIENTCODE|BO1002" }, loDb.Lines("DLR01.map.txt"));
             Assert.Equal(new[] { "CLIENTCODE|C1003" }, loDb.Lines("DLR02.map.txt"));
+            Assert.False(File.Exists(Path.Combine(loDb.Output, "DLR03.map.txt")));
         }
 
         [Fact]

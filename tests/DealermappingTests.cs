@@ -24,11 +24,11 @@ INSERT INTO utverify_orders VALUES ('DLR02', 1, 1, 'C1003', 'C1003', '2026-12-03
 INSERT INTO utverify_orders VALUES ('DLR09', 2, 1, 'C2001', 'C2001', '2026-12-03', NULL, 'N');";
 
         private static ldclasslibrary Run(Database loDb, out DataTable tblRows, out DataTable tblFilename, int tnEntireclients = 1, string tcClientcode = "",
-            int tnIgnoreInternetclients = 0, int tnTimeselection = 0, int tnMapclientacrossdealers = 1, int tnCntDealermapping = 0)
+            int tnIgnoreInternetclients = 0, int tnTimeselection = 0, int tnMapclientacrossdealers = 1, int tnCntDealermapping = 0, string tcFirmfilter = "")
         {
             ldclasslibrary loLogin = loDb.Login();
             tblRows = new boltfreectcl().dealermapping(0, tnEntireclients, tcClientcode, tnIgnoreInternetclients, tnTimeselection, new DateTime(2026, 12, 2),
-                new DateTime(2026, 12, 5), loDb.Output, "map.txt", loLogin, out tblFilename, gdToday, 0, tnMapclientacrossdealers, "", "", tnCntDealermapping, 0);
+                new DateTime(2026, 12, 5), loDb.Output, "map.txt", loLogin, out tblFilename, gdToday, 0, tnMapclientacrossdealers, "", tcFirmfilter, tnCntDealermapping, 0);
             return loLogin;
         }
 
@@ -68,10 +68,15 @@ INSERT INTO utverify_orders VALUES ('DLR09', 2, 1, 'C2001', 'C2001', '2026-12-03
             Assert.Equal(new[] { "CLIENTCODE|2", "CLIENTCODE|3", "INTERNETCLIENT|1", "INTERNETCLIENT|3", "MAPPEDCODE|2", "MAPPEDCODE|3", "PROVIDER|0" },
                 loDb.Lines("DLR01.map.txt"));
             Assert.Equal(new[] { "CLIENTCODE|1", "INTERNETCLIENT|1", "MAPPEDCODE|1", "PROVIDER|0" }, loDb.Lines("DLR02.map.txt"));
+
+            loDb = new Database(Orders);
+            loLogin = Run(loDb, out _, out _, tnCntDealermapping: 1, tnTimeselection: 1);
+            Assert.Equal("Export successfull 8", loLogin.gcErrormessage);
+            Assert.Equal(new[] { "CLIENTCODE|1", "INTERNETCLIENT|1", "MAPPEDCODE|1", "PROVIDER|0" }, loDb.Lines("DLR01.map.txt"));
         }
 
         [Fact]
-        public void Filters_leave_out_internet_clients_orders_outside_the_dates_clients_of_two_dealers_and_expired_dealers()
+        public void Filters_leave_out_internet_clients_orders_outside_the_dates_clients_of_two_dealers_expired_dealers_and_providers_orders()
         {
             Database loDb = new Database(Orders);
             Run(loDb, out DataTable tblRows, out _, tnIgnoreInternetclients: 1);
@@ -90,6 +95,12 @@ INSERT INTO utverify_orders VALUES ('DLR03', 1, 1, 'C1004', 'C1004', '2026-12-04
             Assert.Equal(new[] { "CLIENTCODE|C1002", "CLIENTCODE|BO1002" }, loDb.Lines("DLR01.map.txt"));
             Assert.Equal(new[] { "CLIENTCODE|C1003" }, loDb.Lines("DLR02.map.txt"));
             Assert.False(File.Exists(Path.Combine(loDb.Output, "DLR03.map.txt")));
+
+            // orders given by a provider are left out; a firm filter of two firms takes both firms' dealers
+            loDb = new Database(Orders + "INSERT INTO utverify_orders VALUES ('DLR02', 1, 1, 'C1005', 'C1005', '2026-12-04', 'XYZ', 'N');");
+            Run(loDb, out tblRows, out _, tcFirmfilter: "1, 2");
+            Assert.Equal(new[] { "CLIENTCODE|C1003" }, loDb.Lines("DLR02.map.txt"));
+            Assert.Equal(new[] { "CLIENTCODE|C2001" }, loDb.Lines("DLR09.map.txt"));
         }
 
         [Fact]

@@ -22,11 +22,11 @@ INSERT INTO SDLMOVEMENT VALUES ('SDL002', 'INE002A01018', 40, 0, 40, 3000, '2026
 INSERT INTO NSDLMOVEMENT VALUES ('IN300001', 'INE009A01021', 200, 200, 180, 20, 3001, 1, NULL, 'N');";
 
         private static ldclasslibrary Run(Database loDb, out DataTable tblFilename, out DataTable tblStockdetails, string tcFirmfilter = "",
-            int tnVarmargin = 0, int tnPledgeinvocation = 0, string tcIsinHoldfile = "hold.txt")
+            int tnVarmargin = 0, int tnPledgeinvocation = 0, string tcIsinHoldfile = "hold.txt", int tnLoginFirm = 1)
         {
             ldclasslibrary loLogin = loDb.Login();
             new boltfreectcl().Boltonweb_Stockfile(tcFirmfilter, gdToday, loDb.Output, tnVarmargin, "", out tblFilename, out _, 0, 0,
-                out tblStockdetails, 1, 0, loLogin, "", 0, out _, tcIsinHoldfile, 0, 0, "coll.txt", gdToday.AddDays(-30), gdToday,
+                out tblStockdetails, tnLoginFirm, 0, loLogin, "", 0, out _, tcIsinHoldfile, 0, 0, "coll.txt", gdToday.AddDays(-30), gdToday,
                 tnPledgeinvocation, 0);
             return loLogin;
         }
@@ -64,6 +64,25 @@ INSERT INTO SDLMOVEMENT VALUES ('SDL009', 'INE002A01018', 500, 500, 0, 3000, '20
 
             Assert.Equal("ok", loLogin.gcErrormessage);
             Assert.Equal(new[] { "INE002A01018,C1001,120001,150,990", "INE002A01018,C1002,120002,40,990" }, loDb.Lines("INE002A01018_hold.txt"));
+
+            // several firms, without the login firm's flag
+            loLogin = Run(loDb, out _, out _, tcFirmfilter: "1, 2", tnLoginFirm: 0);
+            Assert.Equal("ok", loLogin.gcErrormessage);
+            Assert.Equal(new[] { "INE002A01018,C1001,120001,150,990", "INE002A01018,C1002,120002,40,990" }, loDb.Lines("INE002A01018_hold.txt"));
+        }
+
+        [Fact]
+        public void Several_upload_and_scrip_rows_of_an_isin_write_each_holding_once()
+        {
+            Database loDb = new Database(Holdings + @"
+INSERT INTO COLLGRADINGUPLOAD VALUES ('INE002A01018', 1, 10);
+INSERT INTO COLLGRADINGUPLOAD VALUES ('INE002A01018', 1, 20);
+INSERT INTO SCRIPMASTER VALUES ('INE002A01018', 1, '2001-01-01');
+INSERT INTO SCRIPMASTER VALUES ('INE002A01018', 2, '2001-01-01');");
+            ldclasslibrary loLogin = Run(loDb, out _, out DataTable tblStockdetails);
+            Assert.Equal("ok", loLogin.gcErrormessage);
+            Assert.Equal(3, tblStockdetails.Rows.Count);
+            Assert.Equal(new[] { "INE002A01018,C1001,120001,150,1250.5", "INE002A01018,C1002,120002,40,1250.5" }, loDb.Lines("INE002A01018_hold.txt"));
         }
 
         [Fact]

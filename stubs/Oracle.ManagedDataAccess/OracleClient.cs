@@ -2,8 +2,8 @@
 // no Oracle server can be had here. It holds only the members that boltonweb calls and hands the SQL to SQLite
 // (Microsoft.Data.Sqlite). The connection string is SQLite's, "Data Source=<file>"; another database file beside
 // that one is the Oracle schema of its name (SETT1.db for SETT1.). The Oracle SQL that the jobs send is answered
-// as Oracle would: DUAL, NVL, TO_DATE, TO_CHAR(number, mask), ROWNUM = 1, bind variables such as :firm, and a
-// digit string compared with a number.
+// as Oracle would: DUAL, NVL, TO_DATE, TO_CHAR(number, mask), ROWNUM = 1, bind variables such as :firm, a
+// digit string compared with a number, and the empty string '' read as NULL.
 using System;
 using System.Collections.Generic;
 using System.Data;
@@ -111,6 +111,8 @@ namespace Oracle.ManagedDataAccess.Client
             // WHERE ROWNUM = 1: the first row that passes the other conditions of that select
             string lcSql = Regex.Replace(tcSql, @"(?is)\bSELECT\b((?:(?!\bSELECT\b|\bUNION\b).)*?)\bWHERE\s+ROWNUM\s*=\s*1\b((?:(?!\bUNION\b|\bORDER\s+BY\b).)*)",
                 "SELECT * FROM (SELECT${1}WHERE 1 = 1${2} LIMIT 1) ");
+            // the empty string literal '' is NULL
+            lcSql = Regex.Replace(lcSql, @"'(?:[^']|'')*'", loLiteral => loLiteral.Value == "''" ? "NULL" : loLiteral.Value);
             // a character value compared with a number is converted to a number
             return Regex.Replace(lcSql, @"(?i)\b(SUBSTR\s*\([^()]*\))(\s*(?:=|<>|!=|<=|>=|<|>)\s*-?\d)", "TO_NUMBER(${1})${2}");
         }

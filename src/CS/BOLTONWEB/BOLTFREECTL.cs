@@ -115,11 +115,11 @@ namespace boltonweb
                     }
                     else
                     {
-                        lcMargintable = lcMargintable + "SETT" + tcFirmfilter.Replace("'", "") + ".";
-                        lcSQLFilter1 = lcSQLFilter1 + "AND NSDLMASTER.BANKCD = " + tcFirmfilter.Replace("'", "") + "";
-                        lcMovementfilter = lcMovementfilter + "AND NSDLMOVEMENT.BANKCD = " + tcFirmfilter.Replace("'", "") + "";
-                        lcSdlfilter = lcSdlfilter + "AND SDLMOVEMENT.BANKCD = " + tcFirmfilter.Replace("'", "") + "";
-                        lcRand = lcRand + "AND C.BANKCD = " + tcFirmfilter.Replace("'", "''") + "";
+                        lcMargintable = lcMargintable + "SETT" + (tcFirmfilter.Contains(",") ? loLdcommon.gcFirmnumber : tcFirmfilter.Replace("'", "").Trim()) + ".";
+                        lcSQLFilter1 = lcSQLFilter1 + "AND NSDLMASTER.BANKCD IN (" + tcFirmfilter.Replace("'", "") + ")";
+                        lcMovementfilter = lcMovementfilter + "AND NSDLMOVEMENT.BANKCD IN (" + tcFirmfilter.Replace("'", "") + ")";
+                        lcSdlfilter = lcSdlfilter + "AND SDLMOVEMENT.BANKCD IN (" + tcFirmfilter.Replace("'", "") + ")";
+                        lcRand = lcRand + "AND C.BANKCD IN (" + tcFirmfilter.Replace("'", "''") + ")";
                     }
                     lcCountfilter = lcCountfilter + "AND (C.BANKCD IN (" + tcFirmfilter.Replace("'", "''") + "))";
                 }
@@ -156,7 +156,7 @@ namespace boltonweb
                     lcStockquery += " (SELECT SUM(COALESCE(TRXMASTER.TRXQTY,0)) AS EXISELINGQTY,TRXMASTER.ISIN FROM TRXMASTER WHERE TRXMASTER.TRXTYPE='200'";
                     lcStockquery = lcStockquery + " AND TRXMASTER.FIRMFREEZE = 'N' " + lcFirmfilter1 + " GROUP BY TRXMASTER.ISIN) ";
                     lcStockquery += " C ON A.ISIN = C.ISIN";
-                    lcStockquery += " LEFT OUTER JOIN SCRIPMASTER D ON H.ISIN = D.ISIN";
+                    lcStockquery += " LEFT OUTER JOIN (SELECT DISTINCT ISIN FROM SCRIPMASTER) D ON H.ISIN = D.ISIN";
                     lcStockquery += " ";
                 }
 
@@ -173,7 +173,7 @@ namespace boltonweb
                 if (tnUsecommonscripmaster == 0)
                 {
                     lcquery += " LEFT OUTER JOIN ";
-                    lcquery += " (SELECT C.ISIN, C.BANKCD FROM COLLGRADINGUPLOAD C WHERE 1 = 1 ";
+                    lcquery += " (SELECT DISTINCT C.ISIN FROM COLLGRADINGUPLOAD C WHERE 1 = 1 ";
                     lcquery = lcquery + " " + lcRand;
                     lcquery += " ) G ON H.ISIN = G.ISIN ";
                 }
@@ -191,7 +191,7 @@ namespace boltonweb
                 lcquery = lcquery + " AND B.TRXDATE <= TO_DATE('" + tdEndtransactiondate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
                 if (tnIgnoreprovider == 0)
                 {
-                    lcquery += " AND COALESCE(B.PROVIDER,'') = '' ";
+                    lcquery += " AND B.PROVIDER IS NULL ";
                 }
                 if (tnDeducttodayqty == 0)
                 {
@@ -206,7 +206,7 @@ namespace boltonweb
                 lcquery += " AND B.FIRMFREEZE = 'N' ";
                 if (tnIgnoreprovider == 0)
                 {
-                    lcquery += " AND COALESCE(B.PROVIDER,'') = '' ";
+                    lcquery += " AND B.PROVIDER IS NULL ";
                 }
                 lcquery += " GROUP BY B.ISIN) S ON H.ISIN = S.ISIN ";
                 lcquery += lcStockquery;
@@ -215,26 +215,26 @@ namespace boltonweb
                 lcquery += " AND SDLMOVEMENT.TRXCODE = 3090 ";
                 if (tnIgnoreprovider == 0)
                 {
-                    lcquery += " AND COALESCE(SDLMASTER.PROVIDER,'') = '' ";
+                    lcquery += " AND SDLMASTER.PROVIDER IS NULL ";
                 }
                 lcquery += " GROUP BY SDLMASTER.CLIENT1) K ON H.CLIENT1 = K.CLIENT1 LEFT OUTER JOIN (SELECT SDLMOVEMENT.ISIN, SUM(SDLMOVEMENT.BALQTY) AS POAQTY FROM SDLMOVEMENT WHERE SDLMOVEMENT.DELETED <> 'Y' ";
                 lcquery = lcquery + " AND SDLMOVEMENT.TRXDATE <= TO_DATE('" + tdPoadate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')" + lcSQLFilter3;
                 lcquery += " AND SDLMOVEMENT.TRXCODE = 3090 ";
                 if (tnIgnoreprovider == 0)
                 {
-                    lcquery += " AND COALESCE(SDLMOVEMENT.PROVIDER,'') = '' ";
+                    lcquery += " AND SDLMOVEMENT.PROVIDER IS NULL ";
                 }
                 lcquery += " GROUP BY SDLMOVEMENT.ISIN) Q ON H.ISIN = Q.ISIN LEFT OUTER JOIN (SELECT NSDLMOVEMENT.ISIN, SUM(NSDLMOVEMENT.BALQTY1) AS MOVEQTY FROM NSDLMOVEMENT WHERE NSDLMOVEMENT.DELETED <> 'Y' ";
                 lcquery = lcquery + " " + lcSQLFilter;
                 lcquery += " AND NSDLMOVEMENT.TRXCODE IN (3005,3009,3010) ";
                 if (tnIgnoreprovider == 0)
                 {
-                    lcquery += " AND COALESCE(NSDLMOVEMENT.PROVIDER,'') = '' ";
+                    lcquery += " AND NSDLMOVEMENT.PROVIDER IS NULL ";
                 }
                 lcquery += " GROUP BY NSDLMOVEMENT.ISIN) R ON H.ISIN = R.ISIN WHERE 1 = 1 ";
                 if (tnIpaddress == 1)
                 {
-                    lcquery += " AND COALESCE(H.CLIENT2,'') <> '' ";
+                    lcquery += " AND H.CLIENT2 IS NOT NULL ";
                 }
                 else
                 {
@@ -252,15 +252,15 @@ namespace boltonweb
                     lcquery += " 1 = 1 ";
                 }
                 lcquery = lcquery + " AND COALESCE(H.BANKCD," + loLdcommon.gcFirmnumber + ")" + " = " + loLdcommon.gcFirmnumber + "";
-                lcquery += " AND COALESCE(H.ISIN,'') <> '' ";
+                lcquery += " AND H.ISIN IS NOT NULL ";
                 if (tnIgnoreprovider == 0)
                 {
-                    lcquery += " AND COALESCE(H.PROVIDER,'') = '' ";
+                    lcquery += " AND H.PROVIDER IS NULL ";
                 }
                 lcquery += " AND COALESCE(H.DELETED,'N') <> 'Y' ";
                 if (tnIpaddress == 1)
                 {
-                    lcquery += " AND COALESCE(H.CLIENT1,'') <> '' ";
+                    lcquery += " AND H.CLIENT1 IS NOT NULL ";
                 }
                 lcquery += " ORDER BY H.ISIN, H.CLIENT1 ";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcquery, loLdcommon.gcConn);
@@ -392,7 +392,7 @@ namespace boltonweb
                 {
                     if (Regex.Match(ex.StackTrace, ":line").Index > 0)
                     {
-                        lnLine = Convert.ToInt32(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6));
+                        lnLine = Convert.ToInt32(Regex.Match(ex.StackTrace.Substring(ex.StackTrace.IndexOf(":line ", 0) + 6), @"\d+").Value);
                     }
                 }
                 if (lostreaminfo != null)

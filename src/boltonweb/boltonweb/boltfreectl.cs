@@ -92,9 +92,10 @@ namespace boltonweb
                 int lnDealerCount =  loLdcommon.moDataadapter.Fill(tblFilename);
 
                 string lcFirmcondition, lcFirmlist;
+                string[] laFirms = (string.IsNullOrEmpty(tcFirmfilter) ? loLdcommon.gcFirmnumber : tcFirmfilter.Replace("|", "")).Split(',');
                 if (tnCntDealermapping == 0)
                 {
-                    lcFirmcondition = string.IsNullOrEmpty(tcFirmfilter) ? "" + loLdcommon.gcFirmnumber + "" : "" + tcFirmfilter.Replace("'", "''").Replace("|", "") + "";
+                    lcFirmcondition = string.Join(",", laFirms.Select((lcFirm, lnFirm) => ":firm" + lnFirm));
                     lcSpname = "select Ven.user_id \"1\", Uv.datafileds, Ven.clientcode data, NVL(Ven.mappedcode, Ven.clientcode) data1 from utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid join webusers U on Ven.firmname=U.firm and Ven.user_id=U.UserId where 1=1";
                     if (tnTimeselection == 1)
                     {
@@ -107,7 +108,7 @@ namespace boltonweb
                     lcSpname = lcSpname + "";
                     if (tnIgnoreprovider == 0)
                     {
-                        lcSpname = lcSpname + " and COALESCE(Ven.provider,'') = '' ";
+                        lcSpname = lcSpname + " and Ven.provider is null ";
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreInternetclients == 1)
@@ -153,9 +154,9 @@ namespace boltonweb
                 }
                 else
                 {
-                    lcFirmlist = string.IsNullOrEmpty(tcFirmfilter) ? "" + loLdcommon.gcFirmnumber + "" : "" + tcFirmfilter.Replace("'", "''").Replace("|", "") + "";
+                    lcFirmlist = string.Join(",", laFirms.Select((lcFirm, lnFirm) => ":firm" + lnFirm));
 
-                    lcSpname = "select Ven.user_id \"1\", Ven.datafileds, COUNT(DISTINCT Ven.data) data, COUNT(Ven.data) data1 from (select Ven.user_id, Ven.firmname, Ven.clientcode, Uv.datafileds datafileds, Ven.clientcode data from utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid where 1=1";
+                    lcSpname = "select Ven.user_id \"1\", Ven.datafileds, COUNT(DISTINCT Ven.data) data, COUNT(Ven.data) data1 from (select Ven.user_id, Ven.firmname, Ven.clientcode, Ven.orderdate, Uv.datafileds datafileds, Ven.clientcode data from utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid where 1=1";
                     if (tnTimeselection == 1)
                     {
                         if (tcExportdatafor == "")
@@ -167,7 +168,7 @@ namespace boltonweb
                     lcSpname = lcSpname + "";
                     if (tnIgnoreprovider == 0)
                     {
-                        lcSpname = lcSpname + " and COALESCE(Ven.provider,'') = '' ";
+                        lcSpname = lcSpname + " and Ven.provider is null ";
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreInternetclients == 1)
@@ -176,7 +177,7 @@ namespace boltonweb
                     }
                     lcSpname = lcSpname + " and Ven.firmname in (" + lcFirmlist;
 
-                    lcSpname = lcSpname + ") union all select Ven.user_id, Ven.firmname, Ven.clientcode, 'MAPPEDCODE' datafileds, NVL(Ven.mappedcode, Ven.clientcode) data from utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid where 1=1";
+                    lcSpname = lcSpname + ") union all select Ven.user_id, Ven.firmname, Ven.clientcode, Ven.orderdate, 'MAPPEDCODE' datafileds, NVL(Ven.mappedcode, Ven.clientcode) data from utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid where 1=1";
                     if (tnTimeselection == 1 && tcExportdatafor == "")
                     {
                         lcSpname = lcSpname + " and Ven.orderdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
@@ -185,7 +186,7 @@ namespace boltonweb
                     lcSpname = lcSpname + "";
                     if (tnIgnoreprovider == 0)
                     {
-                        lcSpname = lcSpname + " and COALESCE(Ven.provider,'') = '' ";
+                        lcSpname = lcSpname + " and Ven.provider is null ";
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreInternetclients == 1)
@@ -194,7 +195,7 @@ namespace boltonweb
                     }
                     lcSpname = lcSpname + " and Ven.firmname in (" + lcFirmlist;
 
-                    lcSpname = lcSpname + ") union all select Ven.user_id, Ven.firmname, Ven.clientcode, 'PROVIDER' datafileds, Ven.provider data from utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid where 1=1";
+                    lcSpname = lcSpname + ") union all select Ven.user_id, Ven.firmname, Ven.clientcode, Ven.orderdate, 'PROVIDER' datafileds, Ven.provider data from utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid where 1=1";
                     if (tnTimeselection == 1)
                     {
                         if (tcExportdatafor == "")
@@ -206,7 +207,7 @@ namespace boltonweb
                     lcSpname = lcSpname + "";
                     if (tnIgnoreprovider == 0)
                     {
-                        lcSpname = lcSpname + " and COALESCE(Ven.provider,'') = '' ";
+                        lcSpname = lcSpname + " and Ven.provider is null ";
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreInternetclients == 1)
@@ -215,7 +216,7 @@ namespace boltonweb
                     }
                     lcSpname = lcSpname + " and Ven.firmname in (" + lcFirmlist;
 
-                    lcSpname = lcSpname + ") union all select Ven.user_id, Ven.firmname, Ven.clientcode, 'INTERNETCLIENT' datafileds, Ven.internetclient data from utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid where 1=1";
+                    lcSpname = lcSpname + ") union all select Ven.user_id, Ven.firmname, Ven.clientcode, Ven.orderdate, 'INTERNETCLIENT' datafileds, Ven.internetclient data from utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid where 1=1";
                     if (tnTimeselection == 1)
                     {
                         if (tcExportdatafor == "")
@@ -227,7 +228,7 @@ namespace boltonweb
                     lcSpname = lcSpname + "";
                     if (tnIgnoreprovider == 0)
                     {
-                        lcSpname = lcSpname + " and COALESCE(Ven.provider,'') = '' ";
+                        lcSpname = lcSpname + " and Ven.provider is null ";
                     }
                     lcSpname = lcSpname + "";
                     if (tnIgnoreInternetclients == 1)
@@ -250,8 +251,8 @@ namespace boltonweb
                     {
                         if (tcExportdatafor == "")
                         {
-                            lcSpname = lcSpname + "" + tdStartdate.ToString("") + "";
-                            lcSpname = lcSpname + "" + tdEnddate.ToString("") + "";
+                            lcSpname = lcSpname + " and Ven.orderdate >= TO_DATE('" + tdStartdate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
+                            lcSpname = lcSpname + " and Ven.orderdate <= TO_DATE('" + tdEnddate.ToString("dd-MMM-yyyy") + "','DD-MON-YYYY')";
                         }
                     }
                     lcSpname = lcSpname + "";
@@ -310,7 +311,11 @@ namespace boltonweb
                     lcSpname = lcSpname + "";
                 }
 
-                loLdcommon.moDataadapter = new OracleDataAdapter(lcSpname, loLdcommon.gcConn);
+                OracleCommand loCommand = new OracleCommand(lcSpname, loLdcommon.gcConn);
+                loCommand.BindByName = true;
+                for (int lnFirm = 0; lnFirm < laFirms.Length; lnFirm++)
+                    loCommand.Parameters.Add(new OracleParameter("firm" + lnFirm, laFirms[lnFirm].Trim()));
+                loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
                       int cnt = loLdcommon.moDataadapter.Fill(loDt);
 
                 if (loDt.Rows.Count == 0)

@@ -571,8 +571,8 @@ union all Select distinct '13'               custtype,
                 if (System.Text.RegularExpressions.Regex.Match(loerr.StackTrace, "line").Index > 0)
                 {
                     lcLinenumber =
-                        Convert.ToInt32(
-                            loerr.StackTrace.Substring(loerr.StackTrace.IndexOf(":line", 0) + 6));
+                        Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(
+                            loerr.StackTrace.Substring(loerr.StackTrace.IndexOf(":line", 0) + 6), @"\d+").Value);
                 }
             }
             loLdcommon.gcErrormessage = @"Message: " + loerr.Message + Environment.NewLine + @"Method: " +

@@ -130,7 +130,7 @@ namespace boltonweb.tests
             Database loDb = new Database("DROP TABLE TMJULIAN;");
             ldclasslibrary loLogin = Run(loDb, out DataTable tblRows, out string lcProductfile, out _);
             Assert.Equal("Message: SQLite Error 1: 'no such table: TMJULIAN'." + Environment.NewLine + "Method: Clientexportenabled;Line Number: "
-                + Database.Line("phoneupdateprep/bwtcl/boltfreectcl.cs", "moDataadapter.Fill(lodataTable)"), loLogin.gcErrormessage);
+                + Database.Line("boltonweb/boltfreectcl.Clientexportenabled.cs", "moDataadapter.Fill(lodataTable)"), loLogin.gcErrormessage);
             Assert.Contains(loLogin.gcErrormessage, File.ReadAllText(Path.Combine(Path.GetTempPath(), "boltonweb_error.log")));
             Assert.Null(tblRows);
             Assert.Null(lcProductfile);

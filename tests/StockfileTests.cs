@@ -124,7 +124,7 @@ INSERT INTO SCRIPMASTER VALUES ('INE002A01018', 2, '2001-01-01');");
             Database loDb = new Database(Holdings + "DROP TABLE VARMARGIN;");
             ldclasslibrary loLogin = Run(loDb, out _, out DataTable tblStockdetails);
             Assert.Equal("Error : SQLite Error 1: 'no such table: VARMARGIN'." + Environment.NewLine + "Method : Boltonweb_Stockfile Line : "
-                + Database.Line("CS/BOLTONWEB/BOLTFREECTL.cs", "moDataadapter.Fill(tblStockdetails)"), loLogin.gcErrormessage);
+                + Database.Line("boltonweb/boltfreectcl.Boltonweb_Stockfile.cs", "moDataadapter.Fill(tblStockdetails)"), loLogin.gcErrormessage);
             Assert.Empty(tblStockdetails.Rows);
             Assert.Null(loLogin.gcConn);
         }

@@ -42,35 +42,26 @@ namespace boltonweb
 
             try
             {
-                string loc1etxt;
+                string lcFilePath;
                 if (tcFilepath.Trim() == "")
                 {
-                    loc1etxt = Path.GetTempPath();
+                    lcFilePath = Path.GetTempPath();
                 }
                 else
                 {
-                    loc1etxt = tcFilepath.Trim();
+                    lcFilePath = tcFilepath.Trim();
                 }
 
-                if (!Directory.Exists(loc1etxt))
+                if (!Directory.Exists(lcFilePath))
                 {
                     try
                     {
-                        DirectoryInfo di = Directory.CreateDirectory(loc1etxt);
+                        Directory.CreateDirectory(lcFilePath);
                     }
                     catch (Exception ex)
                     {
-                        if (System.Text.RegularExpressions.Regex.IsMatch(ex.StackTrace, "line"))
-                        {
-                            if (System.Text.RegularExpressions.Regex.Match(ex.StackTrace, "line").Index > 0)
-                            {
-                                String lcError =
-                                    Convert.ToString(ex.StackTrace.Substring(
-                                                         ex.StackTrace.IndexOf("line", 0) + 6));
-                            }
-                        }
-                        loLdcommon.gcErrormessage = "Directory: " + loc1etxt + "; does not exist.";
-                        loLdcommon.WriteToErrorLog("boltfreectcl.Boltfilterwhere", ex.StackTrace,
+                        loLdcommon.gcErrormessage = "Directory: " + lcFilePath + "; does not exist.";
+                        loLdcommon.WriteToErrorLog("boltfreectcl.Clientexportenabled", ex.StackTrace,
                                                    loLdcommon.gcErrormessage, "", "", lcSqlCmd);
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
                             loLdcommon.gcConn.Close();
@@ -89,11 +80,11 @@ namespace boltonweb
                     lcDatefilter = lcDatefilter + tdEnddate.ToString("MM/dd/yyyy") + "','MM/DD/YYYY')";
                 }
                 string lcfilename = string.Empty;
-                lcfilename = loc1etxt + Path.DirectorySeparatorChar + "Dealer_" + loLdcommon.gcUserid.Trim() + "_" +
+                lcfilename = lcFilePath + Path.DirectorySeparatorChar + "Dealer_" + loLdcommon.gcUserid.Trim() + "_" +
                              DateTime.Now.ToString("MMddyyhhss") + "prd.txt";
 
                 string lcfilenamestat = string.Empty;
-                lcfilenamestat = loc1etxt + Path.DirectorySeparatorChar + "Dealer_" + loLdcommon.gcUserid.Trim() + "_" +
+                lcfilenamestat = lcFilePath + Path.DirectorySeparatorChar + "Dealer_" + loLdcommon.gcUserid.Trim() + "_" +
                                  DateTime.Now.ToString("MMddyyhhss") + "trdstats.txt";
 
                 lcSqlCmd = string.Empty;
@@ -506,7 +497,7 @@ union all Select distinct '13'               custtype,
             loLdcommon.moDataadapter = new Oracle.ManagedDataAccess.Client.OracleDataAdapter(loCommand);
 
             DataTable lodataTable = new DataTable();
-            int lcount = loLdcommon.moDataadapter.Fill(lodataTable);
+            loLdcommon.moDataadapter.Fill(lodataTable);
             loWriter = new StreamWriter(lcfilename);
             loWriterTrd = new StreamWriter(lcfilenamestat);
             int x = 0;
@@ -550,7 +541,7 @@ union all Select distinct '13'               custtype,
                 loWriterTrd.Close();
             tcProductfile = lcfilename;
             tcTrdstatfile = lcfilenamestat;
-            loLdcommon.gcErrormessage = "Row Count is: " + lodataTable.Rows.Count.ToString(); ;
+            loLdcommon.gcErrormessage = "Row Count is: " + lodataTable.Rows.Count.ToString();
             if (loLdcommon.gcConn.State == ConnectionState.Open)
                 loLdcommon.gcConn.Close();
             if (loWriter!=null)
@@ -565,19 +556,19 @@ union all Select distinct '13'               custtype,
         }
         catch (Exception loerr)
         {
-            int lcLinenumber = 0;
+            int lnLinenumber = 0;
             if (System.Text.RegularExpressions.Regex.IsMatch(loerr.StackTrace, "line"))
             {
                 if (System.Text.RegularExpressions.Regex.Match(loerr.StackTrace, "line").Index > 0)
                 {
-                    lcLinenumber =
+                    lnLinenumber =
                         Convert.ToInt32(System.Text.RegularExpressions.Regex.Match(
                             loerr.StackTrace.Substring(loerr.StackTrace.IndexOf(":line", 0) + 6), @"\d+").Value);
                 }
             }
             loLdcommon.gcErrormessage = @"Message: " + loerr.Message + Environment.NewLine + @"Method: " +
                                         System.Reflection.MethodBase.GetCurrentMethod().Name + @";Line Number: " +
-                                        lcLinenumber;
+                                        lnLinenumber;
             loLdcommon.WriteToErrorLog("boltfreectcl.Clientexportenabled", loerr.StackTrace, loLdcommon.gcErrormessage,
                                        loLdcommon.gcFirmnumber, loLdcommon.gcUserid, lcSqlCmd);
             if (loLdcommon.gcConn.State == ConnectionState.Open)

@@ -64,17 +64,8 @@ namespace boltonweb
                     }
                     catch (Exception ex)
                     {
-                        int linenum1 = 0;
-                        string tcmessage1 = string.Empty;
-                        if (Regex.IsMatch(ex.StackTrace.ToString(), "line "))
-                        {
-                            if (Regex.Match(ex.StackTrace.ToString(), "line ").Index > 0)
-                                tcmessage1 = Convert.ToString(ex.StackTrace.Substring(ex.StackTrace.IndexOf("in ", 0) + 6));
-                            else
-                                tcmessage1 = "";
-                        }
                         loLdcommon.gcErrormessage = "Invalid filepath :  " + lcFilePath + " ";
-                        loLdcommon.WriteToErrorLog("UpgradetrackWebServicestcl.UpgradecenterData", ex.StackTrace,
+                        loLdcommon.WriteToErrorLog("boltfreectcl.dealermapping", ex.StackTrace,
                             loLdcommon.gcErrormessage,
                             "", "", lcSpname);
                         if (loLdcommon.gcConn.State == ConnectionState.Open)
@@ -89,7 +80,7 @@ namespace boltonweb
                 lcSpname = lcSpname + " from  utverify_orders Ven join utverify_configuration Uv on Uv.utverify_generatorid=Ven.utverify_generatorid  ";
                 lcSpname = lcSpname + "  join webusers U on Ven.firmname=U.firm and  Ven.user_id=U.UserId  ORder by RecordCount desc";
                 loLdcommon.moDataadapter = new OracleDataAdapter(lcSpname, loLdcommon.gcConn);
-                int lnDealerCount =  loLdcommon.moDataadapter.Fill(tblFilename);
+                loLdcommon.moDataadapter.Fill(tblFilename);
 
                 string lcFirmcondition, lcFirmlist;
                 string[] laFirms = (string.IsNullOrEmpty(tcFirmfilter) ? loLdcommon.gcFirmnumber : tcFirmfilter.Replace("|", "")).Split(',');
@@ -316,7 +307,7 @@ namespace boltonweb
                 for (int lnFirm = 0; lnFirm < laFirms.Length; lnFirm++)
                     loCommand.Parameters.Add(new OracleParameter("firm" + lnFirm, laFirms[lnFirm].Trim()));
                 loLdcommon.moDataadapter = new OracleDataAdapter(loCommand);
-                      int cnt = loLdcommon.moDataadapter.Fill(loDt);
+                loLdcommon.moDataadapter.Fill(loDt);
 
                 if (loDt.Rows.Count == 0)
                 {
@@ -392,7 +383,6 @@ namespace boltonweb
             catch (Exception ex)
             {
                 int linenum = 0;
-                string tcmessage = string.Empty;
                 if (Regex.IsMatch(ex.StackTrace.ToString(), "line "))
                 {
                     if (Regex.Match(ex.StackTrace.ToString(), "line ").Index > 0)

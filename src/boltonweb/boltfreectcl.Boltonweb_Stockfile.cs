@@ -95,7 +95,7 @@ namespace boltonweb
                 string lcMovementfilter = string.Empty;
                 string lcSQLFilter1 = string.Empty;
                 string lcCountfilter = string.Empty;
-                string lcRand = string.Empty;
+                string lcUploadfilter = string.Empty;
 
                 if (tcFirmfilter.Trim() != string.Empty)
                 {
@@ -111,7 +111,7 @@ namespace boltonweb
                         lcSQLFilter1 = lcSQLFilter1 + "AND NSDLMASTER.BANKCD = " + loLdcommon.gcFirmnumber + "";
                         lcMovementfilter = lcMovementfilter + "AND NSDLMOVEMENT.BANKCD = " + loLdcommon.gcFirmnumber + "";
                         lcSdlfilter = lcSdlfilter + "AND SDLMOVEMENT.BANKCD = " + loLdcommon.gcFirmnumber + "";
-                        lcRand = lcRand + "AND C.BANKCD = " + loLdcommon.gcFirmnumber + "";
+                        lcUploadfilter = lcUploadfilter + "AND C.BANKCD = " + loLdcommon.gcFirmnumber + "";
                     }
                     else
                     {
@@ -119,7 +119,7 @@ namespace boltonweb
                         lcSQLFilter1 = lcSQLFilter1 + "AND NSDLMASTER.BANKCD IN (" + tcFirmfilter.Replace("'", "") + ")";
                         lcMovementfilter = lcMovementfilter + "AND NSDLMOVEMENT.BANKCD IN (" + tcFirmfilter.Replace("'", "") + ")";
                         lcSdlfilter = lcSdlfilter + "AND SDLMOVEMENT.BANKCD IN (" + tcFirmfilter.Replace("'", "") + ")";
-                        lcRand = lcRand + "AND C.BANKCD IN (" + tcFirmfilter.Replace("'", "''") + ")";
+                        lcUploadfilter = lcUploadfilter + "AND C.BANKCD IN (" + tcFirmfilter.Replace("'", "''") + ")";
                     }
                     lcCountfilter = lcCountfilter + "AND (C.BANKCD IN (" + tcFirmfilter.Replace("'", "''") + "))";
                 }
@@ -174,7 +174,7 @@ namespace boltonweb
                 {
                     lcquery += " LEFT OUTER JOIN ";
                     lcquery += " (SELECT DISTINCT C.ISIN FROM COLLGRADINGUPLOAD C WHERE 1 = 1 ";
-                    lcquery = lcquery + " " + lcRand;
+                    lcquery = lcquery + " " + lcUploadfilter;
                     lcquery += " ) G ON H.ISIN = G.ISIN ";
                 }
                 else

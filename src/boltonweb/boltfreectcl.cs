@@ -2,7 +2,7 @@
 namespace boltonweb
 {
 	/// <summary>
-	/// boltfreect_ctl
+	/// The export jobs: Boltonweb_Stockfile, dealermapping and Clientexportenabled, a file each.
 	/// </summary>
 	public partial class boltfreectcl: BLL.BllDisposable
 	{
